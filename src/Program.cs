@@ -88,7 +88,7 @@ internal class Installer : Form
 
             // Late-bound through dynamic, so the shortcut calls below need no COM interop
             // reference.
-            dynamic shell = Activator.CreateInstance(Type.GetTypeFromProgID("WScript.Shell"));
+            dynamic shell = Activator.CreateInstance(Type.GetType("WScript.Shell") ?? Type.GetTypeFromProgID("WScript.Shell"));
             // The loader resource is chosen by this installer's bitness, so a 64-bit process
             // copies loader64. Either one is written under the same file name, WebView2Loader.dll.
             foreach (var runtimeFile in new[]
